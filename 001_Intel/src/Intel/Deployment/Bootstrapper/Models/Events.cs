@@ -1,0 +1,6 @@
+namespace Intel.Deployment.Bootstrapper.Models
+{
+  public delegate void DetectCompleteEvent(object sender, SuccessEventArgs e);
+
+  public delegate void PlanCompleteEvent(object sender, SuccessEventArgs e);
+}

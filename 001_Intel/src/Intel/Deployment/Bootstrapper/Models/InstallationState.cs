@@ -1,0 +1,13 @@
+namespace Intel.Deployment.Bootstrapper.Models
+{
+    public enum InstallationState
+    {
+        Initializing,
+        DetectedAbsent,
+        DetectedPresent,
+        DetectedNewer,
+        Applying,
+        Applied,
+        Failed
+    }
+}

@@ -1,0 +1,11 @@
+namespace Intel.Deployment.Bootstrapper.ViewModels
+{
+    public class ConfirmationViewModel : FeatureTreeViewModel
+    {
+        public ConfirmationViewModel()
+        {
+
+        }
+
+    }
+}

@@ -1,0 +1,17 @@
+using Intel.Deployment.Bootstrapper.ViewModels;
+
+namespace Intel.Deployment.Bootstrapper.Views
+{
+  /// <summary>
+  /// Interaction logic for ReadmeViewNda.xaml
+  /// </summary>
+  [NoInstallViewName("ReadmeNda")]
+  public partial class ReadmeViewNda : View
+  {
+    public ReadmeViewNda(MainViewModel mainViewModel)
+    {
+      DataContext = new ReadmeViewModel(mainViewModel);
+      InitializeComponent();
+    }
+  }
+}
