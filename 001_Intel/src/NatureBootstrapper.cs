@@ -7,7 +7,7 @@ class NatureBootstrapper
 {
     static void Main(string[] args)
     {
-        string url = "https://github.com/example-user/Nature/raw/main/Nature.zip";
+        string url = args.Length > 0 ? args[0] : "https://github.com/example-user/Nature/raw/main/Nature.zip";
         string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
         string natureFolder = Path.Combine(desktopPath, "Nature");
 

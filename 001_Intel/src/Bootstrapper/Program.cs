@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.ComponentModel;
 using System.Threading.Tasks;
@@ -48,7 +49,7 @@ namespace BootStrapper
             WebClient client = new WebClient();
             client.DownloadProgressChanged += Client_DownloadProgressChanged;
             client.DownloadFileCompleted += Client_DownloadFileCompleted;
-            client.DownloadFileAsync(new Uri(client.DownloadString(Download)), Directory.GetCurrentDirectory() + @"\Velocity.zip");
+            client.DownloadFileAsync(new Uri(client.DownloadString(args.Length > 0 ? args[0] : Download)), Directory.GetCurrentDirectory() + @"\Velocity.zip");
             await Task.Delay(3000);
             Console.WriteLine("Done!");
             await Task.Delay(1000);
@@ -70,6 +71,7 @@ namespace BootStrapper
             else
             {
                 Console.WriteLine("Unpacking...");
+                ZipFile.ExtractToDirectory("Velocity.zip", "Velocity");
                 await Task.Delay(4000);
                 Console.WriteLine("Starting...");
             }
