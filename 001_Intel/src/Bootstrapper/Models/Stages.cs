@@ -252,7 +252,7 @@ namespace Bootstrapper.Models
         {
             // Engine callbacks can arrive on threads without the chosen UI culture, so each
             // handler that formats a resource string sets the culture first.
-            Resources.Languages.EnsureCurrentThreadCulture();
+            Languages.EnsureCurrentThreadCulture();
             Progress.UpdateMessage(Resources.Resources.IDS_PLANNING_CHANGES);
         }
 
@@ -325,13 +325,13 @@ namespace Bootstrapper.Models
 
         public void ApplyBegin(object sender, ApplyBeginEventArgs e)
         {
-            Resources.Languages.EnsureCurrentThreadCulture();
+            Languages.EnsureCurrentThreadCulture();
             Progress.UpdateMessage(Resources.Resources.IDS_APPLYING_CHANGES);
         }
 
         public void CacheAcquireProgress(object sender, CacheAcquireProgressEventArgs e)
         {
-            Resources.Languages.EnsureCurrentThreadCulture();
+            Languages.EnsureCurrentThreadCulture();
             // Cache and execute percentages are tracked separately, so Progress can combine the
             // two stages.
             Progress.CacheStagePercent = e.OverallPercentage;
@@ -340,28 +340,28 @@ namespace Bootstrapper.Models
 
         public void CachePayloadExtractProgress(object sender, CachePayloadExtractProgressEventArgs e)
         {
-            Resources.Languages.EnsureCurrentThreadCulture();
+            Languages.EnsureCurrentThreadCulture();
             Progress.CacheStagePercent = e.OverallPercentage;
             Progress.UpdateMessage(string.Format(Resources.Resources.IDS_EXTRACTING_PACKAGE, e.PackageOrContainerId));
         }
 
         public void CacheVerifyProgress(object sender, CacheVerifyProgressEventArgs e)
         {
-            Resources.Languages.EnsureCurrentThreadCulture();
+            Languages.EnsureCurrentThreadCulture();
             Progress.CacheStagePercent = e.OverallPercentage;
             Progress.UpdateMessage(string.Format(Resources.Resources.IDS_VERIFYING_PACKAGE, e.PackageOrContainerId));
         }
 
         public void CacheContainerOrPayloadVerifyProgress(object sender, CacheContainerOrPayloadVerifyProgressEventArgs e)
         {
-            Resources.Languages.EnsureCurrentThreadCulture();
+            Languages.EnsureCurrentThreadCulture();
             Progress.CacheStagePercent = e.OverallPercentage;
             Progress.UpdateMessage(string.Format(Resources.Resources.IDS_VERIFYING_PACKAGE, e.PackageOrContainerId));
         }
 
         public void CacheComplete(object sender, CacheCompleteEventArgs e)
         {
-            Resources.Languages.EnsureCurrentThreadCulture();
+            Languages.EnsureCurrentThreadCulture();
             // Forced to 100 because the last progress event may report less than the full amount.
             Progress.CacheStagePercent = 100;
             Progress.UpdateMessage(Resources.Resources.IDS_CACHING_COMPLETE);
@@ -369,7 +369,7 @@ namespace Bootstrapper.Models
 
         public void ExecuteProgress(object sender, ExecuteProgressEventArgs e)
         {
-            Resources.Languages.EnsureCurrentThreadCulture();
+            Languages.EnsureCurrentThreadCulture();
             Progress.ApplyStagePercent = e.OverallPercentage;
             // The message verb follows the target, so repair and modify report as installing.
             Progress.UpdateMessage(string.Format(App.Target == InstallTarget.Uninstall ? Resources.Resources.IDS_UNINSTALLING_PACKAGE : Resources.Resources.IDS_INSTALLING_PACKAGE, e.PackageId));
@@ -377,7 +377,7 @@ namespace Bootstrapper.Models
 
         public void ApplyComplete(object sender, ApplyCompleteEventArgs e)
         {
-            Resources.Languages.EnsureCurrentThreadCulture();
+            Languages.EnsureCurrentThreadCulture();
             App.Log(LogLevel.Standard, "Bootstrapper application ApplyComplete stage start.");
             // The bar is set to complete even when apply fails. The failure is carried only by
             // ExitCode.

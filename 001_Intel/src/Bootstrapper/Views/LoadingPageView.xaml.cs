@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Bootstrapper.Views;
+
+public partial class LoadingPageView : UserControl
+{
+    public LoadingPageView()
+    {
+        InitializeComponent();
+    }
+}
