@@ -1,5 +1,3 @@
-using Intel.Utils.String;
-
 /// <summary>
 /// Absent is the default value, so an unset DetectionState reads as not found.
 /// </summary>

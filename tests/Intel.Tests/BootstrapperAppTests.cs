@@ -1,6 +1,7 @@
 using Bootstrapper;
 using Bootstrapper.Models;
 using WixToolset.BootstrapperApplicationApi;
+using LogLevel = WixToolset.BootstrapperApplicationApi.LogLevel;
 using Xunit;
 
 // The bootstrapper application keeps its state in static classes, so its tests share one class

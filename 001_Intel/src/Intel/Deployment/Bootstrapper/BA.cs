@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Intel.Deployment.Bootstrapper;
-using Intel.Deployment.Bootstrapper.Events;
 using Intel.Deployment.Bootstrapper.Models;
 using Intel.Deployment.WindowsInstaller;
 using ViewModel = Intel.Deployment.Bootstrapper.Models;
@@ -124,7 +123,7 @@ namespace Intel.Deployment.Bootstrapper
             // Initialize enough infrastructure for the application to be able to log.
 
             Log.Initialize(LogCallback, "** IIF **");
-            ResourceStrings.AddResourceManager(Resource.ResourceManager, includeInSatelliteAssemblySearchPath: true);
+            ResourceStrings.AddResourceManager(Resource.ResourceManager, givePriority: true);
             
             #region Check for proper initialization order
 
@@ -1338,7 +1337,7 @@ namespace Intel.Deployment.Bootstrapper
                 if (mutex.WaitOne(TimeSpan.Zero, true))
                 {
                     //Iterate through our settings from the bundle, formatted as "mutid:op,mutid:op,mutid:op"
-                    var mutexIds = Bundle.GetStringIndexedList("IIF_ConcurrencyMutex", null, maxCount: 10);
+                    var mutexIds = Bundle.GetStringIndexedList("IIF_ConcurrencyMutex", null, defaultLimit: 10);
 
                     foreach (var mutexId in mutexIds) {
                         bPreventDuplicateRegeneration |= CreateConcurrencyLockMutex(mutexId);

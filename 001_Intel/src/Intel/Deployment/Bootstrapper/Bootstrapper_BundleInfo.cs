@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Log = Intel.Deployment.Bootstrapper.NativeEngine.Log;
-using CommandSettings = Intel.Deployment.Bootstrapper.AppSettings.Command;
+using Log = Intel.Log;
+using CommandSettings = Intel.Deployment.Bootstrapper.CommandSettings;
 using min = Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 

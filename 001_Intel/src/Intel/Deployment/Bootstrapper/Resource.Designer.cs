@@ -965,6 +965,24 @@ namespace Intel.Deployment.Bootstrapper {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Readme.
+        /// </summary>
+        public static string ReadmeFileContentsNda {
+            get {
+                return ResourceManager.GetString("ReadmeFileContentsNda", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Readme.
+        /// </summary>
+        public static string ReadmeFileContentsPublic {
+            get {
+                return ResourceManager.GetString("ReadmeFileContentsPublic", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Please read the following information..
         /// </summary>
         public static string ReadmeView_BannerSubtitle {

@@ -91,7 +91,7 @@ namespace Intel.Deployment.Bootstrapper
                 }
 
                 string locID;
-                if((locID = Bundle.GetStringOrNull("ResourceString_" + identifier)) != null)
+                if((locID = Bundle.GetStringOrNull(identifier)) != null)
                 {
                     // locID will contain the resource manager id of the string we're looking for.
                     if((resourceString = GetStringFromResourceManagers(locID)) != null)

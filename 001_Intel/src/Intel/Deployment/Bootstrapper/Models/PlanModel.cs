@@ -14,8 +14,8 @@ namespace Intel.Deployment.Bootstrapper.Models
 
     public PlanModel()
     {
-      BootstrapperApp.Current.PlanRelatedBundle += (s, e) => { OnPlanRelatedBundle(e);};
-      BootstrapperApp.Current.PlanComplete += (s, e) => { OnPlanComplete(e);};
+      BA.Current.PlanRelatedBundle += (s, e) => { OnPlanRelatedBundle(e);};
+      BA.Current.PlanComplete += (s, e) => { OnPlanComplete(e);};
     }
 
     public virtual void Plan(LaunchAction action)

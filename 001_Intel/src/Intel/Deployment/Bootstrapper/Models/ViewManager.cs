@@ -72,13 +72,13 @@ namespace Intel.Deployment.Bootstrapper.Models
         /// </summary>
         public void FirstView()
         {
-            if (Settings.Current.Display != Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Passive)
+            if (CommandSettings.Current.Display != Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Passive)
             {
                 if (DetectionViewModel != null)
                 {
                     CurrentViewModel = DetectionViewModel;
                 }
-                else if ((InteractionViewModels.Any()) && (Settings.Current.Display == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Full))
+                else if ((InteractionViewModels.Any()) && (CommandSettings.Current.Display == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Full))
                 {
                     CurrentViewModel = InteractionViewModels.First();
                 }
@@ -86,7 +86,7 @@ namespace Intel.Deployment.Bootstrapper.Models
                 {
                     CurrentViewModel = ProgressViewModel;
                 }
-                else if ((CompletionViewModel != null) && (Settings.Current.Display == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Full))
+                else if ((CompletionViewModel != null) && (CommandSettings.Current.Display == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Full))
                 {
                     CurrentViewModel = CompletionViewModel;
                 }
@@ -102,7 +102,7 @@ namespace Intel.Deployment.Bootstrapper.Models
         /// </summary>
         public void PreviousView()
         {
-            if (Settings.Current.Display == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Full)
+            if (CommandSettings.Current.Display == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Full)
             {
                 if (CurrentViewModel == null)
                 {
@@ -146,7 +146,7 @@ namespace Intel.Deployment.Bootstrapper.Models
         /// </summary>
         public void NextView()
         {
-            if (Settings.Current.Display != Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Passive)
+            if (CommandSettings.Current.Display != Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Display.Passive)
             {
                 if (CurrentViewModel == null)
                 {

@@ -116,6 +116,12 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
             DependencyProperty.Register(
                 "CloseCommand", typeof(ICommand), typeof(BaseViewModel));
 
+        /// <summary>
+        /// The subtitle the main window's banner shows for this view.
+        /// </summary>
+        public static readonly DependencyProperty BannerSubtitleProperty =
+            DO.DependencyPropertyRegister<BaseViewModel, String>("BannerSubtitle");
+
         #endregion
         //-------------------------------------------------------------------
 
@@ -413,6 +419,22 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
             set
             {
                 this.SetValueThreadSafe(CloseCommandProperty, value);
+            }
+        }
+
+        /// <summary>
+        /// Gets and sets the subtitle of the main window's banner.
+        /// </summary>
+        public String BannerSubtitle
+        {
+            get
+            {
+                return (String)this.GetValueThreadSafe(BannerSubtitleProperty);
+            }
+
+            set
+            {
+                this.SetValueThreadSafe(BannerSubtitleProperty, value);
             }
         }
 

@@ -6,7 +6,7 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
     /// </summary>
     public class ErrorViewModelWin10 : ErrorViewModel
     {
-        public ErrorViewModelWin10(MainViewModel mainViewModel, int error) : base(mainViewModel, error)
+        public ErrorViewModelWin10(Models.Wizard mainViewModel, int error) : base(mainViewModel, error)
         {   }
     }
 }

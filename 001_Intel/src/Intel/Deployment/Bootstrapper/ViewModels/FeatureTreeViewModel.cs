@@ -65,7 +65,7 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
             ICollectionView view = CollectionViewSource.GetDefaultView(packages);
             view.Filter = IsPackageVisible;
 
-            view.SortDescriptions.Add(new SortDescription("UISequence", ListSortDirection.Ascending));
+            view.SortDescriptions.Add(new SortDescription("Value.UISequence", ListSortDirection.Ascending));
 
             return view;
         }

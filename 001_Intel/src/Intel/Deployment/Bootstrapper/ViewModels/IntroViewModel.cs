@@ -2,7 +2,7 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
 {
   public class IntroViewModel : BaseViewModel
   {
-    public IntroViewModel(MainViewModel mainViewModel): base(mainViewModel)
+    public IntroViewModel(Models.Wizard mainViewModel): base(mainViewModel)
     {
       BannerSubtitle = Resource.IntroView_BannerSubtitle;
     }

@@ -5,7 +5,6 @@
  * stores an answer or CancelWaiting sets the cancel flag. Callers should check IsRequired first,
  * because the constructor throws for any hint outside 1 to 5.
  */
-using Intel.Deployment.Bootstrapper.Resources;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using System;
 using System.Windows;

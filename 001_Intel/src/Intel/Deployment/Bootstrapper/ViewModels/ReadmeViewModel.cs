@@ -12,7 +12,7 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
       get { return Resource.ReadmeFileContentsPublic;}
     }
 
-    public ReadmeViewModel(MainViewModel mainViewModel) : base(mainViewModel)
+    public ReadmeViewModel(Models.Wizard mainViewModel) : base(mainViewModel)
     {
       BannerSubtitle = Resource.ReadmeView_BannerSubtitle;
     }

@@ -4,7 +4,6 @@ using System.Windows.Input;
 
 using Intel.Deployment.Bootstrapper.Models;
 
-using Intel.Deployment.BootstrapperToDeviceManager;
 
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 

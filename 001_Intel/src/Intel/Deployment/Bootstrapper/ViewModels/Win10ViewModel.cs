@@ -6,8 +6,8 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
 {
     class Win10ViewModel : FinishViewModel
     {
-        public Win10ViewModel(MainViewModel mainViewModel,int error)
-            : base(mainViewModel, mainViewModel.InstallerApp.RunMode)
+        public Win10ViewModel(Wizard mainViewModel,int error)
+            : base(mainViewModel, BA.Current.CommandSettings.Action)
         {
             this.BannerSubtitle = Resource.ErrorView_BannerSubtitle;
             this.InitOSString();

@@ -8,7 +8,7 @@ namespace Intel.Deployment.Bootstrapper.Views
   [NoInstallViewName("ReadmeNda")]
   public partial class ReadmeViewNda : View
   {
-    public ReadmeViewNda(MainViewModel mainViewModel)
+    public ReadmeViewNda(Models.Wizard mainViewModel)
     {
       DataContext = new ReadmeViewModel(mainViewModel);
       InitializeComponent();

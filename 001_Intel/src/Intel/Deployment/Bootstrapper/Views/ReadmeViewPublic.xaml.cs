@@ -8,7 +8,7 @@ namespace Intel.Deployment.Bootstrapper.Views
   [NoInstallViewName("ReadmePublic")]
   public partial class ReadmeViewPublic : View
   {
-    public ReadmeViewPublic(MainViewModel mainViewModel)
+    public ReadmeViewPublic(Models.Wizard mainViewModel)
     {
       DataContext = new ReadmeViewModel(mainViewModel);
       InitializeComponent();

@@ -11,7 +11,7 @@ namespace Intel.Deployment.Bootstrapper.Views
     [NoInstallViewName("Version")]
     public partial class VersionView : View
     {
-        public VersionView(MainViewModel mainViewModel)
+        public VersionView(Models.Wizard mainViewModel)
         {
             // DataContext is set before InitializeComponent so bindings in the XAML find the
             // VersionViewModel when they first resolve.

@@ -9,7 +9,7 @@ namespace Intel.Deployment.Bootstrapper.Views
     [NoInstallViewName("Error")]
     public partial class Win10CompatibleView:InterruptingView
     {
-        public Win10CompatibleView(MainViewModel mainViewModel,int error):base()
+        public Win10CompatibleView(Models.Wizard mainViewModel,int error):base()
         {
             bool isOverIndexBuild = false;
             var win10CP = new Win10ViewModel(mainViewModel, error);
