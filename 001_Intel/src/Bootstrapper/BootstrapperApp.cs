@@ -25,7 +25,9 @@ namespace Bootstrapper
         {
             App.Initialize(_engine!, _command!);
             new Stages().Binding(this);
-            new Pages().TryLaunchMainWindow();
+            // Without a window the run goes on as a silent one, which plans and closes by itself.
+            if (!new Pages().TryLaunchMainWindow())
+                App.IsUiInteractive = false;
             App.Engine!.Detect();
             Pages.Show();
             App.Engine.Quit(App.ExitCode);
