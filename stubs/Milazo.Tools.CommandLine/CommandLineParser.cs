@@ -2,10 +2,10 @@
  * Stand-in for Milazo.Tools.CommandLine, the command-line parser that CommandSettings uses (no
  * registry serves it). Only the members CommandSettings calls, written from those calls:
  * switches start with '/' or '-' and are matched without case to the [Switch] attributes of the
- * settings' properties. A switch with a fixed value sets it; any other switch takes the next
- * argument as its value, which the [ValidateArgument] methods of that switch must accept before
- * it is set. A switch known only to a validator is checked and left unconsumed. Unconsumed
- * arguments are kept in GlobalUnconsumedArguments, or refused, as the ParserInfo says.
+ * settings' properties. A switch with a fixed value sets it; any other switch takes its value from
+ * after a ':' or '=' (/lang:0407, /path=C:\x) or else from the next argument, which the
+ * [ValidateArgument] methods of that switch must accept before it is set. Unconsumed arguments
+ * are kept in GlobalUnconsumedArguments, or refused, as the ParserInfo says.
  */
 using System;
 using System.Collections.Generic;
@@ -101,6 +101,13 @@ namespace Milazo.Tools.CommandLine
             {
                 string arg = args[i];
                 string name = IsSwitch(arg, info) ? arg.Substring(1) : null;
+                string inline = null;
+                int separator = name == null ? -1 : name.IndexOfAny(new[] { ':', '=' });
+                if (separator > 0)
+                {
+                    inline = name.Substring(separator + 1);
+                    name = name.Substring(0, separator);
+                }
                 var switchValidators = name == null ? new List<MethodInfo>()
                     : validators.Where(v => String.Equals(v.Key, name, StringComparison.OrdinalIgnoreCase)).Select(v => v.Value).ToList();
 
@@ -115,21 +122,11 @@ namespace Milazo.Tools.CommandLine
                         }
                         else
                         {
-                            string text = TakeValue(args, ref i, info, arg);
+                            string text = inline ?? TakeValue(args, ref i, info, arg);
                             Validate(settings, switchValidators, arg, text);
                             value = Convert(text, target.Key.PropertyType);
                         }
                         Set(settings, target.Key, value);
-                    }
-                }
-                else if (switchValidators.Any())
-                {
-                    int start = i;
-                    string text = TakeValue(args, ref i, info, arg);
-                    Validate(settings, switchValidators, arg, text);
-                    for (int j = start; j <= i; j++)
-                    {
-                        unconsumed.Add(args[j]);
                     }
                 }
                 else

@@ -91,11 +91,13 @@ namespace Intel.Deployment.Bootstrapper.Tests
             Assert.Equal(typeof(BA).Assembly.GetName().Name, config.Descendants("host").Single().Attribute("assemblyName").Value);
         }
 
-        [Fact]
-        public void A_second_instance_is_refused_while_a_product_mutex_is_held()
+        [Theory]
+        [InlineData(null, "product mutex")]
+        [InlineData("ALL", "global IIF mutex")]
+        public void A_second_instance_is_refused_while_the_first_holds_its_mutex(string mutexId, string refusal)
         {
             var first = Create();
-            _Engine.Variables["IIF_ConcurrencyMutex_0"] = @"Global\IntelTests-" + Guid.NewGuid();
+            _Engine.Variables["IIF_ConcurrencyMutex_0"] = mutexId ?? @"Global\IntelTests-" + Guid.NewGuid();
             first.EnterConcurrencyLock();
             Exception refused = null;
             var thread = new Thread(() => { try { Create().EnterConcurrencyLock(); } catch (Exception e) { refused = e; } });
@@ -104,7 +106,7 @@ namespace Intel.Deployment.Bootstrapper.Tests
             first.LeaveConcurrencyLock();
 
             Assert.Equal(1618, Assert.IsType<System.ComponentModel.Win32Exception>(refused).NativeErrorCode);
-            Assert.Contains("product mutex", refused.Message);
+            Assert.Contains(refusal, refused.Message);
         }
     }
 }

@@ -68,12 +68,12 @@ namespace Intel.Deployment.Bootstrapper.Tests
         }
 
         [Theory]
-        [InlineData("409", "en-US")]
-        [InlineData("0407", "de-DE")]
-        [InlineData("fr-FR", "fr-FR")]
-        public void Lang_takes_a_hex_lcid_or_a_name(string value, string culture)
+        [InlineData("en-US", "/lang", "409")]
+        [InlineData("de-DE", "/lang:0407")]
+        [InlineData("fr-FR", "/LCID=fr-FR")]
+        public void Lang_takes_a_hex_lcid_or_a_name(string culture, params string[] args)
         {
-            Parse("/lang", value);
+            Parse(args);
 
             Assert.Equal(culture, Thread.CurrentThread.CurrentUICulture.Name);
         }
@@ -100,7 +100,7 @@ namespace Intel.Deployment.Bootstrapper.Tests
         }
 
         [Fact]
-        public void An_accepted_catalog_is_validated_and_left_to_the_bundle()
+        public void An_accepted_catalog_is_validated_and_set_for_the_bundle()
         {
             var catalog = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cat");
             File.WriteAllText(catalog, "");
@@ -108,7 +108,8 @@ namespace Intel.Deployment.Bootstrapper.Tests
             {
                 var settings = Parse("/drvsig", catalog);
 
-                Assert.Equal(new[] { "/drvsig", catalog }, settings.GlobalUnconsumedArguments);
+                Assert.Equal(catalog, _Engine.Variables["IIF_DRIVERSIG"]);
+                Assert.Empty(settings.GlobalUnconsumedArguments);
             }
             finally
             {

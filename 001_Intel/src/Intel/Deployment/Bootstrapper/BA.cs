@@ -1349,6 +1349,8 @@ namespace Intel.Deployment.Bootstrapper
                         // we determine that all the mutexes did not throw exceptions for the given policy.
                         // Otherwise we exit and release the mutexes we did have granted to us.
                         ConcurrencyMutexes.Add(mutex);
+
+                        mutex = null; // Kept: the finally block must not release it.
                     }
                     else
                     {

@@ -135,6 +135,7 @@ namespace Intel.Deployment.Bootstrapper {
 
 		private const string DRIVERSIG_Property = "IIF_DRIVERSIG";
 
+		[Switch("drvsig")]
 		public string CatalogSource {
 			get { return Bundle.GetStringOrNull(DRIVERSIG_Property); }
 			set { Bundle.SetString(DRIVERSIG_Property, Path.GetFullPath(value)); }
@@ -142,6 +143,7 @@ namespace Intel.Deployment.Bootstrapper {
 
 		private const string DRIVERSOURCE_Property = "IIF_DRIVERSOURCE";
 
+		[Switch("drvsource")]
 		public string DriverSource {
 			get { return Bundle.GetStringOrNull(DRIVERSOURCE_Property); }
 			set { Bundle.SetString(DRIVERSOURCE_Property, Path.GetFullPath(value)); }

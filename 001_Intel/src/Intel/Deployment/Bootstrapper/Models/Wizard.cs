@@ -159,7 +159,8 @@ namespace Intel.Deployment.Bootstrapper.Models
 
         private void Attach(View view)
         {
-            if (view.ViewModel != null)
+            // An engine prompt is answered only by its own buttons, so the wizard's commands stay off it.
+            if (view.ViewModel != null && !(view is ModalInputView))
             {
                 view.ViewModel.Wizard = this;
             }

@@ -20,6 +20,7 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
             {
                 NextCommand = new RelayCommand(ConfirmCancel);
                 CancelSetupCommand = new RelayCommand(Wizard.PreviousView);
+                CloseCommand = null;
             }
         }
 

@@ -10,7 +10,7 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
         {
             if (!IsInDesignMode)
             {
-                Message = string.Format(Resource.DowngradePromptView_Message, Bundle.Name, Bundle.InstalledVersion);
+                Message = string.Format(Resource.DowngradePromptView_Message, Bundle.Name, Bundle.InstalledVersion, Bundle.Version);
             }
             NextActionText = Resource.Button_Downgrade;
         }
@@ -23,6 +23,7 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
             {
                 BackCommand = null;
                 CancelSetupCommand = new RelayCommand(RefuseDowngrade);
+                CloseCommand = CancelSetupCommand;
             }
         }
 

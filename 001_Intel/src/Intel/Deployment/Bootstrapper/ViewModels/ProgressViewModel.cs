@@ -37,9 +37,10 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
         {
             base.UpdateCommands();
 
-            // The work moves the wizard on by itself.
+            // The work moves the wizard on by itself; leaving it goes through Cancel.
             BackCommand = null;
             NextCommand = null;
+            CloseCommand = null;
         }
     }
 }

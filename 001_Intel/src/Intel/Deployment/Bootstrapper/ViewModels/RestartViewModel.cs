@@ -13,7 +13,7 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
 
         public RestartViewModel(Wizard wizard, IIFAction action) : base(wizard, action)
         {
-            Message = Resource.RestartView_Message;
+            Message = string.Format(Resource.RestartView_Message, Bundle.Name, Bundle.Version);
             NextActionText = Resource.Button_RestartNow;
             NextAction = () => EndSetup(RebootInitiated);
         }
