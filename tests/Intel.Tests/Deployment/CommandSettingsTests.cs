@@ -118,18 +118,19 @@ namespace Intel.Deployment.Bootstrapper.Tests
         }
 
         [Theory]
-        [InlineData(Display.None, "/about")]
-        [InlineData(Display.Passive, "/noinstall")]
-        [InlineData(Display.Full, "/extract", "x")]
-        public void Post_parse_checks_refuse_with_1639(Display display, params string[] args)
+        [InlineData(1639, Display.None, Restart.Never, "/about")]
+        [InlineData(1639, Display.Passive, Restart.Never, "/noinstall")]
+        [InlineData(1639, Display.Full, Restart.Prompt, "/extract", "x")]
+        [InlineData(0, Display.Passive, Restart.Always)]
+        public void Post_parse_checks_accept_the_line_or_refuse_with_1639(int expected, Display display, Restart restart, params string[] args)
         {
-            var ba = _Engine.CreateBA(display: display, restart: display == Display.Full ? Restart.Prompt : Restart.Never);
+            var ba = _Engine.CreateBA(display: display, restart: restart);
             _Engine.Variables["IIF_DRIVERSIG"] = display == Display.Full ? "/x.cat" : "";
             var settings = new ParsedSettings(ba, args);
 
-            var e = Assert.Throws<Win32Exception>(() => settings.VerifyPostParse());
+            var e = Record.Exception(() => settings.VerifyPostParse());
 
-            Assert.Equal(1639, e.NativeErrorCode);
+            Assert.Equal(expected, e == null ? 0 : Assert.IsType<Win32Exception>(e).NativeErrorCode);
         }
     }
 }

@@ -223,6 +223,7 @@ namespace Intel.Deployment.Bootstrapper {
 			switch (Restart) {
 				case Restart.Never:
 				case Restart.Automatic:
+				case Restart.Always:
 					if (Display == Display.Full) {
 						Log.WriteLine("Display is interactive, ignore restart value: " + Restart);
 					}

@@ -16,7 +16,10 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
             {
                 var launch = action == IIFAction.Install && Bundle.LaunchApplicationUIEnabled;
 
-                Message = GetMessage(action) + "\n\n" + (launch ? Resource.FinishView_Message_Launch : Resource.FinishView_ClickFinish);
+                var message = GetMessage(action);
+
+                // The product messages and the launch text each end in the closing line: show it once.
+                Message = launch ? message.Substring(0, message.LastIndexOf("\n\n")) + "\n\n" + Resource.FinishView_Message_Launch : message;
                 NextActionText = launch ? Resource.Button_Launch : Resource.Button_Finish;
                 NextAction = launch ? (System.Action)BA.Current.LaunchApprovedExe : () => Wizard.Close();
             }
@@ -45,9 +48,9 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
                 case IIFAction.Extract:
                 case IIFAction.ExtractInf:
                 case IIFAction.ExtractMup:
-                    return Resource.FinishView_Message_Extract;
+                    return Resource.FinishView_Message_Extract + "\n\n" + Resource.FinishView_ClickFinish;
                 default:
-                    return null;
+                    return Resource.FinishView_ClickFinish;
             }
         }
     }
