@@ -30,9 +30,9 @@ namespace Intel
         string result = "";
 
         using (FileStream fileToCheck = File.OpenRead(fileName))
+        using (SHA1 shaCSP = SHA1.Create())
         {
             StringBuilder hashSb = new StringBuilder();
-            SHA1 shaCSP = SHA1.Create();
             byte[] hashResult = shaCSP.ComputeHash(fileToCheck);
 
             foreach (var singleByte in hashResult)
