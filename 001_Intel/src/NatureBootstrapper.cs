@@ -36,7 +36,23 @@ class NatureBootstrapper
             Console.WriteLine("Download complete.");
 
             Console.WriteLine("Extracting files...");
-            ZipFile.ExtractToDirectory(zipPath, extractPath);
+            // Files from an earlier run are overwritten; each entry must stay inside the folder.
+            using (ZipArchive archive = ZipFile.OpenRead(zipPath))
+            {
+                foreach (ZipArchiveEntry entry in archive.Entries)
+                {
+                    string entryPath = Path.GetFullPath(Path.Combine(extractPath, entry.FullName));
+                    if (!entryPath.StartsWith(Path.GetFullPath(extractPath) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                    {
+                        throw new IOException("The entry " + entry.FullName + " lies outside " + extractPath);
+                    }
+                    Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                    if (entry.Name.Length > 0)
+                    {
+                        entry.ExtractToFile(entryPath, true);
+                    }
+                }
+            }
             Console.WriteLine("Extraction complete.");
         }
         catch (Exception ex)

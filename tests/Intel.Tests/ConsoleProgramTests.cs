@@ -50,6 +50,12 @@ public class ConsoleProgramTests
         Assert.True(File.Exists(Path.Combine(nature, "Nature.zip")));
         Assert.Equal("leaf", File.ReadAllText(Path.Combine(nature, "tree.txt")));
         Assert.Contains("Downloading Nature.zip...\nDownload complete.\nExtracting files...\nExtraction complete.", output);
+
+        server.Add("Nature.zip", Zip("tree.txt", "bud"));
+        output = RunUnderMono("NatureBootstrapper.exe", server.Address + "Nature.zip", home, home);
+
+        Assert.Equal("bud", File.ReadAllText(Path.Combine(nature, "tree.txt")));
+        Assert.Contains("Extraction complete.", output);
     }
 
     [Fact]
@@ -69,12 +75,12 @@ public class ConsoleProgramTests
     {
         using var server = new LoopbackServer();
         server.Add("latest", Encoding.ASCII.GetBytes(server.Address + "Velocity.zip"));
-        server.Add("Velocity.zip", Zip("loader.txt", "new"));
+        server.Add("Velocity.zip", Zip("loader.txt", "new"), 5000);
         string folder = NewFolder();
         string velocity = Path.Combine(folder, "Velocity");
         Directory.CreateDirectory(Path.Combine(velocity, "Scripts"));
         File.WriteAllText(Path.Combine(velocity, "Scripts", "mine.lua"), "kept");
-        Directory.CreateDirectory(Path.Combine(velocity, "Old"));
+        Directory.CreateDirectory(Path.Combine(velocity, "Old", "Nested"));
         File.WriteAllText(Path.Combine(velocity, "Old", "stale.txt"), "gone");
 
         string output = RunUnderMono("BootStrapperConsole.exe", server.Address + "latest", folder);
@@ -82,7 +88,7 @@ public class ConsoleProgramTests
         Assert.False(Directory.Exists(Path.Combine(velocity, "Old")));
         Assert.Equal("kept", File.ReadAllText(Path.Combine(velocity, "Scripts", "mine.lua")));
         Assert.Equal("new", File.ReadAllText(Path.Combine(velocity, "loader.txt")));
-        Assert.Contains("Downloading...\nUnpacking...", output);
+        Assert.Contains("Downloading...\nUnpacking...\nStarting...\nDone!", output);
     }
 
     [Fact]

@@ -1,11 +1,11 @@
 using System.Net;
 using System.Net.Sockets;
 
-/// <summary>Serves fixed bytes by path on a free loopback port; every other path answers 404.</summary>
+/// <summary>Serves fixed bytes by path, each after its delay, on a free loopback port; every other path answers 404.</summary>
 sealed class LoopbackServer : IDisposable
 {
     readonly HttpListener listener = new HttpListener();
-    readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+    readonly Dictionary<string, (byte[] Content, int DelayMilliseconds)> files = new Dictionary<string, (byte[], int)>();
 
     public string Address { get; }
 
@@ -21,7 +21,7 @@ sealed class LoopbackServer : IDisposable
         Task.Run(Serve);
     }
 
-    public void Add(string path, byte[] content) => files[path] = content;
+    public void Add(string path, byte[] content, int delayMilliseconds = 0) => files[path] = (content, delayMilliseconds);
 
     async Task Serve()
     {
@@ -30,8 +30,11 @@ sealed class LoopbackServer : IDisposable
             HttpListenerContext context;
             try { context = await listener.GetContextAsync(); }
             catch (Exception) { return; }
-            if (files.TryGetValue(context.Request.Url.AbsolutePath.TrimStart('/'), out var content))
-                await context.Response.OutputStream.WriteAsync(content);
+            if (files.TryGetValue(context.Request.Url.AbsolutePath.TrimStart('/'), out var file))
+            {
+                await Task.Delay(file.DelayMilliseconds);
+                await context.Response.OutputStream.WriteAsync(file.Content);
+            }
             else
                 context.Response.StatusCode = 404;
             context.Response.Close();

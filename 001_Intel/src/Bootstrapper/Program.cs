@@ -13,6 +13,8 @@ namespace BootStrapper
 
         static readonly string Download = "https://downloads.example/loader/latest";
 
+        static readonly TaskCompletionSource<bool> finished = new TaskCompletionSource<bool>();
+
         static async Task Main(string[] args)
         {
             if (Environment.OSVersion.Version < new Version(6, 2))
@@ -31,7 +33,7 @@ namespace BootStrapper
                             {
                                 File.Delete(file);
                             }
-                            Directory.Delete(directory);
+                            Directory.Delete(directory, true);
                         }
                     }
                     foreach (var file in Directory.GetFiles("Velocity"))
@@ -50,7 +52,7 @@ namespace BootStrapper
             client.DownloadProgressChanged += Client_DownloadProgressChanged;
             client.DownloadFileCompleted += Client_DownloadFileCompleted;
             client.DownloadFileAsync(new Uri(client.DownloadString(args.Length > 0 ? args[0] : Download)), Directory.GetCurrentDirectory() + @"\Velocity.zip");
-            await Task.Delay(3000);
+            await finished.Task;
             Console.WriteLine("Done!");
             await Task.Delay(1000);
         }
@@ -75,6 +77,7 @@ namespace BootStrapper
                 await Task.Delay(4000);
                 Console.WriteLine("Starting...");
             }
+            finished.SetResult(true);
         }
 
         private static void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)

@@ -96,6 +96,8 @@ namespace Intel.Deployment.Bootstrapper.Tests
         [InlineData("ALL", "global IIF mutex")]
         public void A_second_instance_is_refused_while_the_first_holds_its_mutex(string mutexId, string refusal)
         {
+            // Another installer process holds a handle on the mutex that guards the lock.
+            using var retrieval = new Mutex(false, @"Global\1AE361AC-6D29-4C31-8353-7E02C901CD8B");
             var first = Create();
             _Engine.Variables["IIF_ConcurrencyMutex_0"] = mutexId ?? @"Global\IntelTests-" + Guid.NewGuid();
             first.EnterConcurrencyLock();

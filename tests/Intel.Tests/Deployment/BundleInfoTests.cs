@@ -59,6 +59,7 @@ namespace Intel.Deployment.Bootstrapper.Tests
         [Fact]
         public void The_install_folder_is_kept_in_msi_form_in_the_reserved_variable()
         {
+            Assert.Null(_Bundle.InstallFolder);
             _Engine.Variables["IIFReservedVarName_InstallFolder"] = "INSTALLDIR";
             _Engine.Variables["INSTALLDIR"] = "/opt/product";
 

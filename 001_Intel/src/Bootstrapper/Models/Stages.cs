@@ -201,6 +201,7 @@ namespace Bootstrapper.Models
                         else
                         {
                             Pages.Close();
+                            return;
                         }
                     }
                 }

@@ -1307,7 +1307,14 @@ namespace Intel.Deployment.Bootstrapper
                 {
                     if (mre.WaitOne(TimeSpan.FromSeconds(10), true))
                     {
-                        CreateConcurrencyLockMutex();
+                        try
+                        {
+                            CreateConcurrencyLockMutex();
+                        }
+                        finally
+                        {
+                            mre.ReleaseMutex();
+                        }
                     }
                     else
                     {
@@ -1319,7 +1326,7 @@ namespace Intel.Deployment.Bootstrapper
 
         protected static Mutex GetMutexRetrievalMutex()
         {
-            return new Mutex(initiallyOwned: true, name: @"Global\1AE361AC-6D29-4C31-8353-7E02C901CD8B");
+            return new Mutex(initiallyOwned: false, name: @"Global\1AE361AC-6D29-4C31-8353-7E02C901CD8B");
         }
 
         protected virtual void CreateConcurrencyLockMutex()
@@ -1442,6 +1449,7 @@ namespace Intel.Deployment.Bootstrapper
                             }
                         }
                         ConcurrencyMutexes.Clear();
+                        mre.ReleaseMutex();
                     }
                     else
                     {

@@ -108,7 +108,7 @@ namespace Intel.Deployment.Bootstrapper
 		public string  InstallFolder		{		//IIFReserved
 			get {
 				string  path = GetFormattedStringOrNull_IIFReserved( VariableNames.Reserved_InstallFolder );
-				if( !MsiHelper.IsPathMsiFormatted( path ) ) {
+				if( path != null && !MsiHelper.IsPathMsiFormatted( path ) ) {
 					path = MsiHelper.FormatPath( path );
 					SetString_IIFReserved( VariableNames.Reserved_InstallFolder, path );
 				}
@@ -120,7 +120,7 @@ namespace Intel.Deployment.Bootstrapper
 		public string  DefaultInstallFolder		{		//IIFReserved
 			get {
 				string  path = GetFormattedStringOrNull_IIFReserved( VariableNames.Reserved_DefaultInstallFolder );
-				if( !MsiHelper.IsPathMsiFormatted( path ) ) {
+				if( path != null && !MsiHelper.IsPathMsiFormatted( path ) ) {
 					path = MsiHelper.FormatPath( path );
 					SetString_IIFReserved( VariableNames.Reserved_DefaultInstallFolder, path );
 				}
@@ -349,7 +349,7 @@ namespace Intel.Deployment.Bootstrapper
 			if( variableName != null ) {
 				return GetStringOrNull( variableName );
 			}
-			Log.WriteException( "The IIFReserved variable was not found: '{0}'", variableName );
+			Log.WriteException( "The IIFReserved variable was not found: '{0}'", reservedVariableName );
 			return null;
 		}
 
@@ -359,7 +359,7 @@ namespace Intel.Deployment.Bootstrapper
 			if( variableName != null ) {
 				return GetFormattedStringOrNull( variableName );
 			}
-			Log.WriteException( "The IIFReserved variable was not found: '{0}'", variableName );
+			Log.WriteException( "The IIFReserved variable was not found: '{0}'", reservedVariableName );
 			return null;
 		}
 		
@@ -369,7 +369,7 @@ namespace Intel.Deployment.Bootstrapper
 			if( variableName != null ) {
 				SetString( variableName, value );
 			} else {
-				Log.WriteException( "The IIFReserved variable was not found: '{0}'", variableName );
+				Log.WriteException( "The IIFReserved variable was not found: '{0}'", reservedVariableName );
 			}
 		}
 

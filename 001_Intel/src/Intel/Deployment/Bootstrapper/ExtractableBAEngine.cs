@@ -623,8 +623,19 @@ namespace Intel.Deployment.Bootstrapper
             var bundleFolder = TempFolder.Create();
             Log.WriteLine("Unbinding to temporary folder: " + bundleFolder.FullName);
             var unbinder = new Microsoft.Tools.WindowsInstallerXml.Unbinder();
-            unbinder.Unbind(BundleExe, Microsoft.Tools.WindowsInstallerXml.OutputType.Bundle, bundleFolder.FullName);
-            unbinder.DeleteTempFiles();
+            try
+            {
+                unbinder.Unbind(BundleExe, Microsoft.Tools.WindowsInstallerXml.OutputType.Bundle, bundleFolder.FullName);
+            }
+            catch
+            {
+                bundleFolder.Dispose();
+                throw;
+            }
+            finally
+            {
+                unbinder.DeleteTempFiles();
+            }
             Log.WriteLine("Unbinding complete.");
             return bundleFolder;
         }

@@ -24,14 +24,16 @@ namespace Intel.Deployment.Bootstrapper
             window.Cursor = Cursors.Wait;
             try
             {
-                Process process = new Process();
-                process.StartInfo.FileName = uri;
-                // Shell execution lets a URL or document path open in its registered handler
-                // instead of being run as an executable.
-                process.StartInfo.UseShellExecute = true;
-                process.StartInfo.Verb = "open";
-                Log.WriteLine("Launching: " + uri);
-                process.Start();
+                using (Process process = new Process())
+                {
+                    process.StartInfo.FileName = uri;
+                    // Shell execution lets a URL or document path open in its registered handler
+                    // instead of being run as an executable.
+                    process.StartInfo.UseShellExecute = true;
+                    process.StartInfo.Verb = "open";
+                    Log.WriteLine("Launching: " + uri);
+                    process.Start();
+                }
             }
             finally
             {
@@ -45,12 +47,14 @@ namespace Intel.Deployment.Bootstrapper
             {
                 if (Directory.Exists(filepath))
                 {
-                    Process process = new Process();
-                    process.StartInfo.FileName = filepath;
-                    process.StartInfo.UseShellExecute = true;
-                    process.StartInfo.Verb = "open";
-                    Log.WriteLine("Openning folder: " + filepath);
-                    process.Start();
+                    using (Process process = new Process())
+                    {
+                        process.StartInfo.FileName = filepath;
+                        process.StartInfo.UseShellExecute = true;
+                        process.StartInfo.Verb = "open";
+                        Log.WriteLine("Openning folder: " + filepath);
+                        process.Start();
+                    }
                 }
                 else
                 {
@@ -62,7 +66,7 @@ namespace Intel.Deployment.Bootstrapper
                     ProcessStartInfo startInfo = new ProcessStartInfo(fileName, argument);
                     startInfo.UseShellExecute = true;
                     Log.WriteLine("Openning folder containing: " + filepath);
-                    Process.Start(startInfo);
+                    Process.Start(startInfo)?.Dispose();
                 }
             }
             catch (Exception ex)

@@ -33,8 +33,8 @@ namespace Intel.Deployment.Bootstrapper.Models
                 if (IsSameView(_CurrentViewModel, value) == false)
                 {
                     _CurrentViewModel = value;
-                    OnPropertyChanged("CurrentViewModel", _CurrentViewModel.View);
-                    OnPropertyChanged("View", _CurrentViewModel.View);
+                    OnPropertyChanged("CurrentViewModel", _CurrentViewModel?.View);
+                    OnPropertyChanged("View", _CurrentViewModel?.View);
                 }
             }
         }
@@ -44,7 +44,7 @@ namespace Intel.Deployment.Bootstrapper.Models
         /// </summary>
         public System.Windows.Controls.UserControl View
         {
-            get { return CurrentViewModel.View; }
+            get { return CurrentViewModel?.View; }
         }
         
         /// <summary>

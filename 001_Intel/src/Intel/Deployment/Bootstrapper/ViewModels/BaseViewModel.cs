@@ -57,7 +57,7 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
         /// <summary>
         /// Two handlers are given here: OnMessagesChanged for a new collection being assigned, and
         /// OnMessagesCollectionChanged, whose signature matches a CollectionChanged event. The
-        /// default collection is built once, when the type's static fields are initialized.
+        /// constructors give each view model its own collection, so the shared default stays empty.
         /// </summary>
         public static readonly DependencyProperty MessagesProperty =
             DO.DependencyPropertyRegister<BaseViewModel, ObservableCollection<String>>(
@@ -132,6 +132,7 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
         /// </summary>
         public BaseViewModel()
         {
+            this.Messages = new ObservableCollection<String>();
             // Only the parameterless path puts in placeholder text, and only in design mode when
             // no message is set; at run time Message keeps its String.Empty default.
             if (IsInDesignMode && String.IsNullOrEmpty(this.Message))
@@ -150,6 +151,7 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
             // placeholder is applied and no wizard is set. The commands stay null until Wizard or
             // NextAction is assigned.
             this.Message = message;
+            this.Messages = new ObservableCollection<String>();
         }
 
         /// <summary>
@@ -571,9 +573,10 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
             }
             else
             {
-                // Without a wizard, Back and Cancel have no target, so their commands are cleared.
+                // Without a wizard, Back, Cancel and Close have no target, so their commands are cleared.
                 this.BackCommand = null;
                 this.CancelSetupCommand = null;
+                this.CloseCommand = null;
 
                 if (null == this.NextAction)
                 {
