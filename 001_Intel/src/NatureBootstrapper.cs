@@ -37,12 +37,13 @@ class NatureBootstrapper
 
             Console.WriteLine("Extracting files...");
             // Files from an earlier run are overwritten; each entry must stay inside the folder.
+            string folderPrefix = Path.GetFullPath(extractPath) + Path.DirectorySeparatorChar;
             using (ZipArchive archive = ZipFile.OpenRead(zipPath))
             {
                 foreach (ZipArchiveEntry entry in archive.Entries)
                 {
                     string entryPath = Path.GetFullPath(Path.Combine(extractPath, entry.FullName));
-                    if (!entryPath.StartsWith(Path.GetFullPath(extractPath) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                    if (!entryPath.StartsWith(folderPrefix, StringComparison.OrdinalIgnoreCase))
                     {
                         throw new IOException("The entry " + entry.FullName + " lies outside " + extractPath);
                     }
