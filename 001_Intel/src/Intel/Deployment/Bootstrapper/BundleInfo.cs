@@ -4,14 +4,14 @@ using System.IO;
 using System.Linq;
 using Log = Intel.Log;
 using CommandSettings = Intel.Deployment.Bootstrapper.CommandSettings;
-using min = Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using wix = Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 
 namespace Intel.Deployment.Bootstrapper
 {
 	public class BundleInfo
 	{
-		public BundleInfo( min::Engine engine )
+		public BundleInfo( wix::Engine engine )
 		{
 			if( engine != null ) {
 				Engine = engine;
@@ -25,7 +25,7 @@ namespace Intel.Deployment.Bootstrapper
 		}
 
 
-		private min::Engine  Engine;
+		private wix::Engine  Engine;
 
 		public string  Name		{
 			get { return GetStringOrNull( VariableNames.Name ); }
@@ -76,7 +76,7 @@ namespace Intel.Deployment.Bootstrapper
 			get {
 				return GetBoolean(
 					VariableNames.LaunchApplication,
-					(LaunchApplicationExeId != null) && (CommandSettings.Current.Action == IIFAction.Install) && (CommandSettings.Current.Display == min::Display.Full)
+					(LaunchApplicationExeId != null) && (CommandSettings.Current.Action == IIFAction.Install) && (CommandSettings.Current.Display == wix::Display.Full)
 				);
 			}
 			set { SetBoolean( VariableNames.LaunchApplication, value ); }
@@ -376,9 +376,9 @@ namespace Intel.Deployment.Bootstrapper
 		private void  AssignEnumValuesToVariables()
 		{
 			AssignEnumValuesToVariables<IIFAction>();
-			AssignEnumValuesToVariables<min::Display>();
-			AssignEnumValuesToVariables<min::Restart>();
-			AssignEnumValuesToVariables<min::ResumeType>();
+			AssignEnumValuesToVariables<wix::Display>();
+			AssignEnumValuesToVariables<wix::Restart>();
+			AssignEnumValuesToVariables<wix::ResumeType>();
 		}
 
 		private void  AssignEnumValuesToVariables<T>()
@@ -451,7 +451,7 @@ namespace Intel.Deployment.Bootstrapper
 	public static class EngineExtensions
 	{
 		private static readonly object  ProgressMutex = new object();
-		public static object  GetProgressMutex( this min::Engine engine )
+		public static object  GetProgressMutex( this wix::Engine engine )
 		{
 			return ProgressMutex;
 		}
