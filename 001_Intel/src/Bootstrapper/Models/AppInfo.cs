@@ -134,9 +134,9 @@ namespace Bootstrapper.Models
             }
         }
 
-        public static void AddPrerequisitesSize(string prerequisites)
+        public static void AddPrerequisitesSize(string packageId)
         {
-            var size = App.Engine!.GetVariableNumeric($"{prerequisites}_Size");
+            var size = App.Engine!.GetVariableNumeric($"{packageId}_Size");
             PrerequisitesSize += size;
         }
 

@@ -25,16 +25,16 @@ namespace Bootstrapper.Models
 
         public static FlowDocument BytesToFlowDocument_Rtf(byte[] bytes)
         {
-            FlowDocument session = new FlowDocument();
-            session.PagePadding = new Thickness(0);
-            session.TextAlignment = TextAlignment.Left;
-            session.LineHeight = Double.NaN;
+            FlowDocument document = new FlowDocument();
+            document.PagePadding = new Thickness(0);
+            document.TextAlignment = TextAlignment.Left;
+            document.LineHeight = Double.NaN;
             using (var mem = new MemoryStream(bytes))
             {
                 string rtf = StripImagesFromRtf(Encoding.UTF8.GetString(bytes));
                 var cleanBytes = Encoding.UTF8.GetBytes(rtf);
                 using var blockMem = new MemoryStream(cleanBytes);
-                TextRange range = new TextRange(session.ContentStart, session.ContentEnd);
+                TextRange range = new TextRange(document.ContentStart, document.ContentEnd);
                 try
                 {
                     range.Load(blockMem, DataFormats.Rtf);
@@ -47,7 +47,7 @@ namespace Bootstrapper.Models
                 }
             }
             
-            return session;
+            return document;
         }
         
         static string StripImagesFromRtf(string rtfContent)
@@ -60,7 +60,7 @@ namespace Bootstrapper.Models
             return Regex.Replace(noObj, controlWordPattern, "", RegexOptions.IgnoreCase);
         }
 
-        public static Visibility BooleanToVisibity(bool value)
+        public static Visibility BooleanToVisibility(bool value)
         {
             return value ? Visibility.Visible : Visibility.Hidden;
         }

@@ -124,9 +124,9 @@ internal static class Languages
 
         // An unmapped culture becomes "ENU" in GetLanguageFromCulture. If ENU has been disabled,
         // IndexOf returns -1 and the first remaining language is used instead.
-        var culture1 = Thread.CurrentThread.CurrentUICulture.Name;
-        App.Log(LogLevel.Verbose, "Current UI culture is " + culture1 + ".");
-        var language = GetLanguageFromCulture(culture1);
+        var uiCultureName = Thread.CurrentThread.CurrentUICulture.Name;
+        App.Log(LogLevel.Verbose, "Current UI culture is " + uiCultureName + ".");
+        var language = GetLanguageFromCulture(uiCultureName);
         var index = AppInfo.LanguageList.IndexOf(language);
         if (index < 0)
         {

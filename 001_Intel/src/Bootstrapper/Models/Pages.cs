@@ -134,10 +134,10 @@ internal class Pages
         mainWindow.DisplayPages.Add(loadingPage);
     }
 
-    private void AddWelcomePage(MainWindowViewModel mainWindow, bool isIntall)
+    private void AddWelcomePage(MainWindowViewModel mainWindow, bool isInstall)
     {
         var welcomePage = new WelcomePageView();
-        var welcomePageViewModel = new WelcomePageViewModel(isIntall);
+        var welcomePageViewModel = new WelcomePageViewModel(isInstall);
         welcomePage.DataContext = welcomePageViewModel;
 
         welcomePage.Next += mainWindow.PageNext;
