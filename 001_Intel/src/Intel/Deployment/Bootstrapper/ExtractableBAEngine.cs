@@ -143,7 +143,7 @@ namespace Intel.Deployment.Bootstrapper
             catch (Exception exc)
             {
                 Log.WriteException(exc);
-                return 20007;
+                return IIFError.Extract;
             }
             return 0;
         }
@@ -204,7 +204,7 @@ namespace Intel.Deployment.Bootstrapper
             catch (Exception exc)
             {
                 Log.WriteException(exc);
-                return 20007;
+                return IIFError.Extract;
             }
             return 0;
         }
@@ -520,7 +520,7 @@ namespace Intel.Deployment.Bootstrapper
             catch(Exception exc)
             {
                 Log.WriteException(exc);
-                return 20007;
+                return IIFError.Extract;
             }
 
             // Perform Mup extraction.

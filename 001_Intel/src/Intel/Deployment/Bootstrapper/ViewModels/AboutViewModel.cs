@@ -97,7 +97,7 @@ namespace Intel.Deployment.Bootstrapper.ViewModels {
 		{
 			var driverList = new List<string[]>();
 			using (Folder extractFolder = TempFolder.Create()) {
-				Engine.ExtractInf((Folder)extractFolder);
+				Engine.ExtractInf(extractFolder);
 				var infFiles = Directory.GetFiles(extractFolder.FullName, "*.inf", SearchOption.AllDirectories);
 
 				foreach (var infFile in infFiles) {
