@@ -19,7 +19,7 @@ namespace Intel.Deployment.Bootstrapper.Tests
             counter.TaskCompleted();
 
             Assert.Equal(new[] { 10, 33, 50, 66, 100 }, reported);
-            Assert.Equal(100, counter.OveralProgress);
+            Assert.Equal(100, counter.OverallProgress);
         }
     }
 }

@@ -103,7 +103,7 @@ namespace Intel.Deployment.Bootstrapper
                         1639, 
                         1641, 
                         3010, 
-                        20005
+                        IIFError.DowngradeRefused
                     };
                 }
                 
@@ -166,14 +166,14 @@ namespace Intel.Deployment.Bootstrapper
                 {
                     Engine.Log((Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel)logLevel, message);
                 }
-                catch (Exception Exc1)
+                catch (Exception ex)
                 {
                     // Swallow any exception caused by failed logging, but make it very, very visible 
                     // to anybody who might be in the debugger.
 
                     if (Debugger.IsAttached)
                     {
-                        MessageBox.Show(message + "\n" + Exc1.Message + "\n" + Exc1.StackTrace);
+                        MessageBox.Show(message + "\n" + ex.Message + "\n" + ex.StackTrace);
                     }
                 }
             }
@@ -250,16 +250,16 @@ namespace Intel.Deployment.Bootstrapper
                     LeaveConcurrencyLock();
                 }
             }
-            catch (Win32Exception Exc1)
+            catch (Win32Exception ex)
             {
                 // the exception has proper Win32 error code, and can be directly communicated to the caller.
-                Log.WriteException(Exc1);
-                Result = FilterExitCode(Exc1.NativeErrorCode);
+                Log.WriteException(ex);
+                Result = FilterExitCode(ex.NativeErrorCode);
 
                 try
                 {
                     // hard error can prevent the main UI view of the application from being displayed, so default to an error dialog.
-                    RunToError(Exc1.NativeErrorCode);
+                    RunToError(ex.NativeErrorCode);
                 }
                 catch 
                 {
@@ -267,9 +267,9 @@ namespace Intel.Deployment.Bootstrapper
                     // swallowed.  They should not impact the return code of the process.
                 }
             }
-            catch (Exception Exc1)
+            catch (Exception ex)
             {
-                Log.WriteException(Exc1);
+                Log.WriteException(ex);
 
                 // Any unexpected errors at this early stage should result in the default setup error
                 // code being returned.
@@ -856,15 +856,15 @@ namespace Intel.Deployment.Bootstrapper
                     if (Bundle.Packages.ContainsKey(args.PackageId))
                     {
                         var pkg = Bundle.Packages[args.PackageId];
-                        var status = HResult.Succeeded(args.Status);
+                        var succeeded = HResult.Succeeded(args.Status);
 
-                        pkg.CompletedSuccessfully = status;
+                        pkg.CompletedSuccessfully = succeeded;
                         
                         if (pkg.Features.Any())
                         {
                             foreach (var feature in pkg.Features.Values)
                             {
-                                feature.CompletedSuccessfully = status;
+                                feature.CompletedSuccessfully = succeeded;
                             }
                         }                        
                     }                    
@@ -1197,7 +1197,7 @@ namespace Intel.Deployment.Bootstrapper
             else
             {
                 Log.WriteException("Downgrade detected in non-interactive mode, and is not forced.");
-                IndicateError(20005);
+                IndicateError(IIFError.DowngradeRefused);
             }
         }
 
@@ -1303,9 +1303,9 @@ namespace Intel.Deployment.Bootstrapper
         {
             if (!CommandSettings.Action.IsUninstallInTheContextOfAnUpgrade(Command))
             {
-                using (var mre = GetMutexRetrievalMutex())
+                using (var retrievalMutex = GetMutexRetrievalMutex())
                 {
-                    if (mre.WaitOne(TimeSpan.FromSeconds(10), true))
+                    if (retrievalMutex.WaitOne(TimeSpan.FromSeconds(10), true))
                     {
                         try
                         {
@@ -1313,7 +1313,7 @@ namespace Intel.Deployment.Bootstrapper
                         }
                         finally
                         {
-                            mre.ReleaseMutex();
+                            retrievalMutex.ReleaseMutex();
                         }
                     }
                     else
@@ -1429,9 +1429,9 @@ namespace Intel.Deployment.Bootstrapper
         {
             try
             {
-                using (var mre = GetMutexRetrievalMutex())
+                using (var retrievalMutex = GetMutexRetrievalMutex())
                 {
-                    if (mre.WaitOne(TimeSpan.FromSeconds(10), true))
+                    if (retrievalMutex.WaitOne(TimeSpan.FromSeconds(10), true))
                     {
                         foreach (Mutex mx in ConcurrencyMutexes)
                         {
@@ -1449,7 +1449,7 @@ namespace Intel.Deployment.Bootstrapper
                             }
                         }
                         ConcurrencyMutexes.Clear();
-                        mre.ReleaseMutex();
+                        retrievalMutex.ReleaseMutex();
                     }
                     else
                     {

@@ -126,11 +126,11 @@ namespace Intel.Deployment.Bootstrapper {
 			set { Bundle.LaunchApplication = value; }
 		}
 
-		private const string IIFDRIVERINSTALLATION_Property = "IIF_SUPPRESSDRIVERINSTALLATION";
+		private const string SUPPRESSDRIVERINSTALLATION_Property = "IIF_SUPPRESSDRIVERINSTALLATION";
 
 		public bool InstallDrivers {
-			get { return !Bundle.GetBoolean(IIFDRIVERINSTALLATION_Property); }
-			set { Bundle.SetBoolean(IIFDRIVERINSTALLATION_Property, !value); }
+			get { return !Bundle.GetBoolean(SUPPRESSDRIVERINSTALLATION_Property); }
+			set { Bundle.SetBoolean(SUPPRESSDRIVERINSTALLATION_Property, !value); }
 		}
 
 		private const string DRIVERSIG_Property = "IIF_DRIVERSIG";

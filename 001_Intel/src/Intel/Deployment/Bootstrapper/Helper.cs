@@ -19,7 +19,7 @@ namespace Intel.Deployment.Bootstrapper
     {
         public static void LaunchUrl(string uri, Window window)
         {
-            Cursor oldCurser = window.Cursor;
+            Cursor oldCursor = window.Cursor;
             // The finally block puts the previous cursor back even if Start throws.
             window.Cursor = Cursors.Wait;
             try
@@ -37,7 +37,7 @@ namespace Intel.Deployment.Bootstrapper
             }
             finally
             {
-                window.Cursor = oldCurser;
+                window.Cursor = oldCursor;
             }
         }
 

@@ -9,7 +9,7 @@ namespace Intel.Deployment.Bootstrapper.Models
 	public class ProgressCounter
 	{
 		private int _tasksCompleted;
-		private int _overalProgress;
+		private int _overallProgress;
 		public event Action<int> ProgressChanged;
 		private int _tasksTotal = 1;
 		private object progressLock = new object();
@@ -18,18 +18,18 @@ namespace Intel.Deployment.Bootstrapper.Models
 			_tasksTotal = numberOfTasks;
 		}
 
-		public int OveralProgress
+		public int OverallProgress
 		{
 			get
 			{
-				return _overalProgress;
+				return _overallProgress;
 			}
 			private set
 			{
-				_overalProgress = value;
+				_overallProgress = value;
 				Action<int> handler = ProgressChanged;
 				if (handler != null)
-					handler(OveralProgress);
+					handler(OverallProgress);
 			}
 		}
 
@@ -38,7 +38,7 @@ namespace Intel.Deployment.Bootstrapper.Models
 			lock (progressLock)
 			{
 				_tasksCompleted++;
-				OveralProgress = _tasksCompleted * 100 / _tasksTotal;
+				OverallProgress = _tasksCompleted * 100 / _tasksTotal;
 			}
 		}
 
@@ -48,7 +48,7 @@ namespace Intel.Deployment.Bootstrapper.Models
 			{
 				// The current task's progress is added on the same 0–100 scale as one finished
 				// task, so 3 tasks, 1 done, progress 50 gives (100 + 50) / 3 = 50.
-				OveralProgress = (_tasksCompleted * 100 + progress) / _tasksTotal;
+				OverallProgress = (_tasksCompleted * 100 + progress) / _tasksTotal;
 			}
 		}
 	}

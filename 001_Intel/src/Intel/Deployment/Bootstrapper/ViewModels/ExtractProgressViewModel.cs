@@ -10,10 +10,10 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
     {
         public ExtractProgressViewModel()
         {
-            BA.Current.ExtractProgress += ExtractModel_Progress;
+            BA.Current.ExtractProgress += OnExtractProgress;
         }
 
-        private void ExtractModel_Progress( object sender, ExtractProgressEventArgs e )
+        private void OnExtractProgress( object sender, ExtractProgressEventArgs e )
         {
             try
             {

@@ -170,8 +170,8 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
         {
             // Uses the same mask as the constructor. A hint of 0x21 gives 1 and needs a prompt,
             // while 0x20 gives 0 and does not.
-            int result = e.UIHint & 0xF;
-            return result > 0 && result < 6;
+            int buttonHint = e.UIHint & 0xF;
+            return buttonHint > 0 && buttonHint < 6;
         }
 
         private void SetResult(Result result)

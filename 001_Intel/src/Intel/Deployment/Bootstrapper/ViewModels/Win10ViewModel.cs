@@ -17,18 +17,18 @@ namespace Intel.Deployment.Bootstrapper.ViewModels
         public string CurrentOS { get; private set; }
         private void InitOSString()
         {
-            var platformComapt = new PlatformCompatibility();
+            var platformCompatibility = new PlatformCompatibility();
             StringBuilder sb = new StringBuilder();
             sb.Append("Windows 10");
-            foreach (string build in platformComapt.supportedWin10Build)
+            foreach (string build in platformCompatibility.supportedWin10Build)
             {
                 Intel.Log.WriteLine("support win10: {0}",build);
                 sb.Append(" ").Append(build).Append(",");
             }
             this.Win10SupportOS = sb.ToString();
             this.Win10SupportOS = this.Win10SupportOS.Substring(0, this.Win10SupportOS.Length - 1);
-            this.CurrentOS = "Windows 10 " + platformComapt.TargetWin10Build;
-            if (platformComapt.isNotIndexWin10Build)
+            this.CurrentOS = "Windows 10 " + platformCompatibility.TargetWin10Build;
+            if (platformCompatibility.isNotIndexWin10Build)
             {
                 this.isOverIndexBuild = true;
             }

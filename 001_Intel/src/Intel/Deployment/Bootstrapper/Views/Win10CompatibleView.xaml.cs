@@ -12,13 +12,13 @@ namespace Intel.Deployment.Bootstrapper.Views
         public Win10CompatibleView(Models.Wizard mainViewModel,int error):base()
         {
             bool isOverIndexBuild = false;
-            var win10CP = new Win10ViewModel(mainViewModel, error);
-            if (win10CP.isOverIndexBuild)
+            var viewModel = new Win10ViewModel(mainViewModel, error);
+            if (viewModel.isOverIndexBuild)
             {
                 isOverIndexBuild = true;
             }
             InitializeComponent();
-            this.DataContext = win10CP;
+            this.DataContext = viewModel;
             if (isOverIndexBuild)
             {
                 CurrentOSText.Visibility = Visibility.Hidden;
